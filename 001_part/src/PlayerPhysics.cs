@@ -1038,13 +1038,13 @@ public class PlayerPhysics : MonoBehaviour
 
                     if (!isgod && oldboffset != position)
                     {
-                        var portals = hw.findPortals(b.data[1], position);
+                        var portals = hw.findPortals((int)b.data[1], position);
                         if (portals.Count > 0)
                         {
                             var target = portals[Random.Range(0, portals.Count)];
 
                             //Apply effects of being rotated
-                            var offset = (hw.world[target].data[2] - b.data[2]);
+                            var offset = ((int)hw.world[target].data[2] - (int)b.data[2]);
                             if (offset < 0)
                             {
                                 offset += 4;
