@@ -392,7 +392,10 @@ public class align : MonoBehaviour
             path += "/../../";
         else
             path += "/../";
-        System.Diagnostics.Process.Start(path + "/updater.exe", "\"" + path + "\" \"" + exepath.Remove(exepath.Length - 5));
+        // Resolved now: the old version's data folder in this path is removed before the new
+        // version starts.
+        path = System.IO.Path.GetFullPath(path);
+        System.Diagnostics.Process.Start(path + "/updater.exe", "\"" + path + "\" \"" + exepath.Remove(exepath.Length - 5) + "\"");
         Application.Quit();
         yield return null;
     }

@@ -30,7 +30,7 @@ namespace updater
                 Console.WriteLine("Downloading latest game...");
                 using (WebClient client = new WebClient())
                 {
-                    client.DownloadFile("https://downloads.example/Smiley%20Sandbox%20latest.zip", path);
+                    client.DownloadFile(Environment.GetEnvironmentVariable("UPDATER_URL") ?? "https://downloads.example/Smiley%20Sandbox%20latest.zip", path);
                 }
 
                 Console.WriteLine("Extracting files...");
