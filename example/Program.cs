@@ -20,7 +20,7 @@ public static class Program
         Connection.Sending = m => Console.WriteLine("sent " + m);
         Engine.SceneLoader = Scenes.Load;
         // A built game keeps its data in <name>_Data beside its .exe; the update button relies on it.
-        string data = AppDomain.CurrentDomain.BaseDirectory + "example_Data";
+        string data = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example_Data");
         System.IO.Directory.CreateDirectory(data);
         Engine.SetPlatform(RuntimePlatform.LinuxPlayer, false, data);
         Scenes.Load(args.Length > 0 ? args[0] : "menu");
@@ -42,6 +42,7 @@ public static class Program
                 if (!Engine.Quitted) { Console.WriteLine("end of input: quitting without confirmation"); break; }
             }
             double now = clock.Elapsed.TotalSeconds;
+            PlayerIO.Dispatch();
             Engine.Frame((float)Math.Min(now - last, 1 / 3.0));
             last = now;
             Thread.Sleep(Math.Max(0, 20 - (int)((clock.Elapsed.TotalSeconds - now) * 1000)));

@@ -1,6 +1,8 @@
 // Stand-in for the multiplayer client library and its servers (a game's server is not rebuilt):
-// authenticating and joining a room succeed at once; a connection keeps what the client sends,
-// and the host (example/ or a test) plays the server by delivering messages or dropping it.
+// authenticating and joining a room succeed at once; the join's callback reaches the game on the
+// main thread at the host's next Dispatch, as the library's replies arrive after the caller goes
+// on. A connection keeps what the client sends, and the host (example/ or a test) plays the
+// server by delivering messages or dropping it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,18 @@ namespace PlayerIOClient
             authenticationArguments.TryGetValue("userId", out user);
             successCallback(new Client { ConnectUserId = user });
         }
+
+        static readonly List<Action> pending = new List<Action>();
+
+        /// <summary>Host member: runs the callbacks that arrived since the last frame.</summary>
+        public static void Dispatch()
+        {
+            Action[] now = pending.ToArray();
+            pending.Clear();
+            foreach (Action a in now) a();
+        }
+
+        internal static void Later(Action a) { pending.Add(a); }
     }
 
     public class Client
@@ -43,7 +57,7 @@ namespace PlayerIOClient
         {
             var con = new Connection { RoomId = roomId, RoomType = roomType };
             Connection.Last = con;
-            successCallback(con);
+            PlayerIO.Later(() => successCallback(con));
         }
     }
 

@@ -55,7 +55,7 @@ namespace UnityEngine
     public static class Application
     {
         static bool cancel;
-        public static string dataPath { get; internal set; } = AppDomain.CurrentDomain.BaseDirectory + "Game_Data";
+        public static string dataPath { get; internal set; } = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Game_Data");
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static bool isMobilePlatform { get; internal set; }
 
