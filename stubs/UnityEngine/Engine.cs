@@ -98,7 +98,9 @@ namespace UnityEngine
         /// <summary>Unloads the scene: every object goes.</summary>
         public static void Clear()
         {
-            foreach (GameObject go in objects.ToArray()) Mark(go);
+            foreach (GameObject go in objects) go.destroyed = true;
+            objects.Clear();
+            behaviours.Clear();
             destroyQueue.Clear();
             EventSystems.EventSystem.current = null;
             Quitted = false;

@@ -1,5 +1,4 @@
 public static partial class Scenes
 {
-    static UnityEngine.GameObject Game() { return null; }
     static UnityEngine.GameObject ModCenter() { return null; }
 }
