@@ -11,10 +11,14 @@ namespace UnityEngine.Events
 
     public class UnityEvent
     {
-        List<UnityAction> listeners = new List<UnityAction>();
+        List<UnityAction> persistent = new List<UnityAction>(), listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
+        /// <summary>Host member: a listener set in the inspector; Instantiate copies these only.</summary>
+        public void AddPersistentListener(UnityAction call) { persistent.Add(call); }
+        /// <summary>Removes the listeners added at run time.</summary>
         public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+        public void Invoke() { foreach (UnityAction a in persistent.Concat(listeners).ToArray()) a(); }
+        internal void CopyPersistent(UnityEvent from) { persistent.AddRange(from.persistent); }
     }
 }
 
@@ -49,7 +53,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : Events.UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        internal override void Cloned() { onClick = new ButtonClickedEvent(); }
+        internal override void Cloned() { var e = new ButtonClickedEvent(); e.CopyPersistent(onClick); onClick = e; }
     }
 
     public class InputField : Selectable
