@@ -30,6 +30,7 @@ public static class Program
         double last = 0, waitUntil = 0;
         while (!Engine.Quitted)
         {
+            PlayerIO.Dispatch();
             string line;
             if (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out line))
             {
@@ -42,7 +43,6 @@ public static class Program
                 if (!Engine.Quitted) { Console.WriteLine("end of input: quitting without confirmation"); break; }
             }
             double now = clock.Elapsed.TotalSeconds;
-            PlayerIO.Dispatch();
             Engine.Frame((float)Math.Min(now - last, 1 / 3.0));
             last = now;
             Thread.Sleep(Math.Max(0, 20 - (int)((clock.Elapsed.TotalSeconds - now) * 1000)));
