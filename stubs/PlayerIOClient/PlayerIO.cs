@@ -22,9 +22,7 @@ namespace PlayerIOClient
     {
         public static void Authenticate(string gameId, string connectionId, Dictionary<string, string> authenticationArguments, string[] playerInsightSegments, Callback<Client> successCallback, Callback<PlayerIOError> errorCallback)
         {
-            string user;
-            authenticationArguments.TryGetValue("userId", out user);
-            successCallback(new Client { ConnectUserId = user });
+            successCallback(new Client());
         }
 
         static readonly List<Action> pending = new List<Action>();
@@ -42,7 +40,6 @@ namespace PlayerIOClient
 
     public class Client
     {
-        public string ConnectUserId;
         public Multiplayer Multiplayer { get { return new Multiplayer(); } }
     }
 
@@ -102,7 +99,6 @@ namespace PlayerIOClient
         readonly List<object> values = new List<object>();
         public string Type { get; private set; }
         public uint Count { get { return (uint)values.Count; } }
-        public object this[uint index] { get { return values[(int)index]; } }
 
         public static Message Create(string type, params object[] parameters)
         {

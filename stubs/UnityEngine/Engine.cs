@@ -109,9 +109,6 @@ namespace UnityEngine
         /// <summary>The roots of the scene, in the order they were made.</summary>
         public static IEnumerable<GameObject> Roots { get { return objects.Where(o => o.transform.parent == null).ToList(); } }
 
-        /// <summary>Finds a live object by name.</summary>
-        public static GameObject Find(string name) { return objects.FirstOrDefault(o => o.name == name); }
-
         public static void SetAxis(string axis, float value) { Input.axes[axis] = value; }
         public static void PressKey(string key) { Input.keys.Add(key); }
         public static void SetMouse(float x, float y, bool down) { Input.SetMouse(new Vector3(x, y, 0), down); }
