@@ -41,9 +41,16 @@ public class UpdaterTests : IDisposable
         psi.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
         using (Process p = Process.Start(psi))
         {
-            p.StandardInput.WriteLine();
-            output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
+            var read = p.StandardOutput.ReadToEndAsync();
+            // Enter comes as a user's would, after the message: Mono's sound, played in the
+            // background, can hang a process that ends while it still plays.
+            Thread.Sleep(1500);
+            try { p.StandardInput.WriteLine(); }
+            catch (IOException) { } // it ended without waiting
+            bool exited = p.WaitForExit(60000);
+            if (!exited) p.Kill();
+            Assert.True(exited);
+            output = read.Result;
             return p.ExitCode;
         }
     }
