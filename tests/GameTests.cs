@@ -297,6 +297,11 @@ public class GameTests
         Assert.False(Host.Active("Minimap"));
         Scenes.Object("bob").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("bob", Host.Script<guiscript>().highlightedplayer);
+        Assert.Equal(1, hw.players.GetPixel(Mathf.RoundToInt(bob.position.x), 6).r);
+        Host.Frames(10);
+        float pulse = hw.players.GetPixel(Mathf.RoundToInt(bob.position.x), 6).r;
+        Host.Frames(10);
+        Assert.NotEqual(pulse, hw.players.GetPixel(Mathf.RoundToInt(bob.position.x), 6).r);
         Host.Server("\\u0102 i:2 b:false");
         Host.Frames(1);
         Assert.Null(con.transform.Find("2"));

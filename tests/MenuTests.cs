@@ -150,7 +150,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void RulesGrowTabsSwitchAndTheModCentreAndQuitWork()
+    public void RulesGrowTabsSwitchLinksOpenAndTheModCentreAndQuitWork()
     {
         Host.Do("call align OpenRules");
         Host.Frames(20);
@@ -159,6 +159,12 @@ public class MenuTests
         Host.Do("call align wm 2");
         Assert.True(Host.Active("OwnedWorlds"));
         Assert.False(Host.Active("News") || Host.Active("OnlineWorlds"));
+        var console = new System.IO.StringWriter();
+        System.IO.TextWriter stdout = System.Console.Out;
+        System.Console.SetOut(console);
+        try { Host.Do("call align OpenForums"); Host.Do("call align OpenDiscord"); }
+        finally { System.Console.SetOut(stdout); }
+        Assert.Equal("OpenURL http://forum.example/\nOpenURL http://chat.example/invite\n", console.ToString());
         Host.Do("call align QuitGame");
         Assert.True(Engine.Quitted);
         Host.Do("call align gotoMenu");
