@@ -28,9 +28,14 @@ namespace UnityEngine
 
         internal static bool Live(MonoBehaviour b) { return b.enabled && b.gameObject.activeInHierarchy; }
 
+        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+
         internal static void Call(MonoBehaviour b, string method)
         {
-            MethodInfo m = b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            var key = new KeyValuePair<Type, string>(b.GetType(), method);
+            MethodInfo m;
+            if (!methods.TryGetValue(key, out m))
+                methods[key] = m = key.Key.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (m == null) return;
             try { m.Invoke(b, null); }
             catch (TargetInvocationException e) { Debug.Log(e.InnerException); }

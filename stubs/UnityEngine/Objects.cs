@@ -26,18 +26,31 @@ namespace UnityEngine
             foreach (Object o in map.Values)
             {
                 if (!(o is Component)) continue;
-                for (Type t = o.GetType(); t != typeof(Object); t = t.BaseType)
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        Object v = f.GetValue(o) as Object;
-                        Object mapped;
-                        if (v != null && f.Name != "_gameObject" && map.TryGetValue(v, out mapped)) f.SetValue(o, mapped);
-                    }
+                foreach (FieldInfo f in ReferenceFields(o.GetType()))
+                {
+                    Object v = f.GetValue(o) as Object;
+                    Object mapped;
+                    if (v != null && map.TryGetValue(v, out mapped)) f.SetValue(o, mapped);
+                }
             }
             copy.transform.parent = null;
             if (parent != null) copy.transform.SetParent(parent, false);
             copy.Activated();
             return original is GameObject ? (T)(Object)copy : (T)map[original];
+        }
+
+        static readonly Dictionary<Type, FieldInfo[]> referenceFields = new Dictionary<Type, FieldInfo[]>();
+
+        /// <summary>A component type's fields that may point at an object, but for its own GameObject.</summary>
+        static FieldInfo[] ReferenceFields(Type type)
+        {
+            FieldInfo[] fields;
+            if (referenceFields.TryGetValue(type, out fields)) return fields;
+            var list = new List<FieldInfo>();
+            for (Type t = type; t != typeof(Object); t = t.BaseType)
+                list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => f.Name != "_gameObject" && (typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsAssignableFrom(typeof(Object)))));
+            return referenceFields[type] = list.ToArray();
         }
 
         static GameObject Clone(GameObject src, Dictionary<Object, Object> map)
