@@ -207,6 +207,20 @@ public class GameTests
     }
 
     [Fact]
+    public void HoldingTheMouseSendsABlockWithOptionsOnce()
+    {
+        HandleWorld hw = new TestWorld().Join();
+        Host.Server("\\u0104 i:1 b:true b:false");
+        Host.Frames(200);
+        Host.Do("call PlayerBuild SetBlock 44");
+        Host.Do("mouse " + Over(3, 3) + " down");
+        Host.Frames(10);
+        Host.Do("mouse " + Over(3, 3) + " up");
+        Assert.Equal(34, hw.world[33].bid);
+        Assert.Single(Connection.Last.Sent, m => m.Type == "\u0001");
+    }
+
+    [Fact]
     public void BlockOptionsAreCheckedSetAndSent()
     {
         HandleWorld hw = new TestWorld().Join();

@@ -121,6 +121,25 @@ public class ModCenterTests
     }
 
     [Fact]
+    public void AfterAnOwnDeletionAnotherModeratorsDeletionShowsTheNotice()
+    {
+        LogOn();
+        Host.Do("mouse 700 405 down");
+        Host.Do("mouse 700 405 up");
+        Host.Server(Report);
+        Host.Do("call ModUI delSend");
+        Host.Server("\\u0101 s:mod i:1");
+        Host.Frames(20);
+        Host.Do("mouse 700 455 down");
+        Host.Do("mouse 700 455 up");
+        Host.Server(Report);
+        Host.Server("\\u0101 s:other i:1");
+        Host.Frames(1);
+        Assert.Contains("deleted by other", Ui.delt.text);
+        Assert.Equal(3, Ui.menuopen);
+    }
+
+    [Fact]
     public void BansNeedAWholeLengthAndAReasonAndSendTheExpiry()
     {
         LogOn();

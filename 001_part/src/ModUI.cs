@@ -355,7 +355,7 @@ public class ModUI : MonoBehaviour
 				{
 					closeReport();
 					// deletingReport suppresses the notice when this client triggered the deletion
-					// itself.
+					// itself; it is cleared once that reply is handled.
 					if (!deletingReport)
 					{
 						delt.text = "The report you were currently viewing has been deleted by " + who + ". Don't freak out, though; this means all management of the report has been done, and no further action is required. Close this notification to get back to what you were doing.";
@@ -363,6 +363,7 @@ public class ModUI : MonoBehaviour
 					    lastmenuopen = menuopen;
                         menuopen = 3;
 					}
+					deletingReport = false;
 				} else if (reportid > id)
 				{
 					reportid--;

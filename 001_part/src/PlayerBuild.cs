@@ -146,9 +146,7 @@ public class PlayerBuild : MonoBehaviour
                 {
                     for (int i = 0; i < block.data.Count; i++)
                     {
-                        // != on object compares references. Boxed ints from different sources can
-                        // therefore count as different even when their values are equal.
-                        if (block.data[i] != args[(int)num2][i])
+                        if (!Equals(block.data[i], args[(int)num2][i]))
                         {
                             flag4 = true;
                             break;
