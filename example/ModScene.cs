@@ -35,14 +35,15 @@ public static partial class Scenes
         Hidden(N(view, "ReportDeleted"));
         Hidden(N(view, "DeleteConfirm"));
         ui.reportContent = (RectTransform)N(ui.reportView, "ReportContent").transform;
+        // Each side's join, ban and message buttons: (500, 600, 700) by y = 450 (reporter) or 400.
         for (int side = 0; side < 2; side++)
         {
-            Transform row = N(ui.reportContent, side == 0 ? "Reporter" : "Reported").transform;
+            Transform row = N(ui.reportContent, side == 0 ? "Reporter" : "Reported", 0, 150 - 50 * side).transform;
             Add<Text>(row, "Name" + side);
             Add<Text>(row, "Extra" + side);
-            Add<Button>(row, "Join" + side);
-            Add<Button>(row, "Ban" + side);
-            Add<Button>(row, "Message" + side);
+            Add<Image>(row, "Join" + side, 100, 0, 80, 40).gameObject.AddComponent<Button>();
+            Add<Image>(row, "Ban" + side, 200, 0, 80, 40).gameObject.AddComponent<Button>();
+            Add<Image>(row, "Message" + side, 300, 0, 80, 40).gameObject.AddComponent<Button>();
         }
         Transform reasonRow = N(ui.reportContent, "ReasonRow").transform;
         N(reasonRow, "ReasonLabel");

@@ -20,17 +20,22 @@ public static class Program
         Connection.Sending = m => Console.WriteLine("sent " + m);
         Engine.SceneLoader = Scenes.Load;
         // A built game keeps its data in <name>_Data beside its .exe; the update button relies on it.
-        string data = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example_Data");
+        string exe = Assembly.GetEntryAssembly().Location;
+        string data = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(exe), System.IO.Path.GetFileNameWithoutExtension(exe) + "_Data");
         System.IO.Directory.CreateDirectory(data);
-        Engine.SetPlatform(RuntimePlatform.LinuxPlayer, false, data);
+        bool mobile = args.Length > 1 && args[1] == "mobile";
+        Engine.SetPlatform(mobile ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer, mobile, data);
         Scenes.Load(args.Length > 0 ? args[0] : "menu");
         var lines = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
         var clock = Stopwatch.StartNew();
         double last = 0, waitUntil = 0;
+        Connection joined = null;
         while (!Engine.Quitted)
         {
             PlayerIO.Dispatch();
+            if (Connection.Last != joined && (joined = Connection.Last) != null)
+                Console.WriteLine("joined room " + joined.RoomId + " (" + joined.RoomType + ")");
             string line;
             if (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out line))
             {
@@ -61,10 +66,11 @@ public static class Program
         switch (w[0])
         {
             case "call": Call(a[0], a[1], a.Length > 2 ? string.Join(" ", a.Skip(2)) : null); break;
-            case "type": Scenes.Object(a[0]).GetComponent<InputField>().text = rest.Substring(a[0].Length).TrimStart(); break;
+            case "type": Type(Scenes.Object(a[0]), rest.Substring(a[0].Length).TrimStart()); break;
             case "axis": Engine.SetAxis(a[0], float.Parse(a[1], CultureInfo.InvariantCulture)); break;
             case "key": Engine.PressKey(a[0]); break;
             case "mouse": Engine.SetMouse(float.Parse(a[0]), float.Parse(a[1]), a[2] == "down"); break;
+            case "touch": Engine.SetTouches(new Touch { position = new Vector2(float.Parse(a[0]), float.Parse(a[1])), phase = a[2] == "down" ? TouchPhase.Began : TouchPhase.Ended }); break;
             case "server": Connection.Last.Deliver(ParseMessage(rest)); break;
             case "drop": Connection.Last.Drop(rest); break;
             case "show": Console.WriteLine(Scenes.Show(Scenes.Object(rest))); break;
@@ -74,6 +80,16 @@ public static class Program
             default: Console.WriteLine("unknown command " + w[0]); break;
         }
         return 0;
+    }
+
+    /// <summary>Types into the InputField, or sets the Toggle (true / false) or the Dropdown (its index), as a user's click would.</summary>
+    static void Type(GameObject go, string value)
+    {
+        var field = go.GetComponent<InputField>();
+        var toggle = go.GetComponent<Toggle>();
+        if (field != null) field.text = value;
+        else if (toggle != null) toggle.isOn = bool.Parse(value);
+        else go.GetComponent<Dropdown>().value = int.Parse(value);
     }
 
     /// <summary>What a button, toggle or field event does: calls that public method on the scene's script.</summary>

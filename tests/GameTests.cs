@@ -78,15 +78,23 @@ public class GameTests
     }
 
     [Fact]
-    public void TouchButtonsMoveThePlayerOnATouchPlatform()
+    public void TouchButtonsMoveThePlayerAndAHeldTouchBuildsOnATouchPlatform()
     {
         Engine.SetPlatform(RuntimePlatform.Android, true, Application.dataPath);
         try
         {
-            new TestWorld().Join();
-            Engine.SetTouches(new Touch { fingerId = 0, position = new Vector2(100, 170), phase = TouchPhase.Began });
-            Host.Frames(2);
+            HandleWorld hw = new TestWorld().Join();
+            Host.Server("\\u0104 i:1 b:true b:false");
+            Host.Frames(200);
+            Host.Do("touch 100 170 down");
+            Host.Frames(1);
             Assert.Equal(new byte[] { 0, 1, 0, 0, 0 }, Local.inputs);
+            Host.Do("touch 100 170 up");
+            Host.Do("call PlayerBuild SetBlock 4");
+            Host.Do("touch " + Over(3, 3) + " down");
+            Host.Frames(2);
+            Host.Do("touch " + Over(3, 3) + " up");
+            Assert.Equal(4, hw.world[33].bid);
         }
         finally
         {

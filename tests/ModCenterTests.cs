@@ -79,6 +79,30 @@ public class ModCenterTests
     }
 
     [Fact]
+    public void EachSidesButtonsInTheReportViewActOnThatSide()
+    {
+        LogOn();
+        Host.Do("mouse 700 405 down");
+        Host.Do("mouse 700 405 up");
+        Host.Server(Report.Replace("s:PWcat s:", "s:PWcat s:PWdan"));
+        Host.Do("mouse 600 400 down");
+        Host.Do("mouse 600 400 up");
+        Assert.Equal("Ban player (dan)", Host.Text("BanMenuTitle"));
+        Host.Do("call ModUI banClose");
+        Host.Frames(20);
+        Host.Do("mouse 700 450 down");
+        Host.Do("mouse 700 450 up");
+        Assert.Equal("Send staff message to cat", Host.Text("MsgMenuTitle"));
+        Host.Do("call ModUI msgClose");
+        Host.Frames(20);
+        Host.Do("mouse 500 400 down");
+        Host.Do("mouse 500 400 up");
+        Host.Frames(1);
+        Assert.Equal("game", Host.Loaded);
+        Assert.Equal("PWdan", PlayerPrefs.GetString("worldid"));
+    }
+
+    [Fact]
     public void GenerateDecodesRunsAndRejectsOtherHeaders()
     {
         Texture2D tex = Ui.generate(new byte[] { 0, 0, 4, 0, 1, 0, 2, 0xFF, 0xFF, 0, 16, 0, 2, 0, 9 });

@@ -2,6 +2,7 @@
 // player prefs (in memory), logging and scene loading, set by the host through Engine.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -38,7 +39,13 @@ namespace UnityEngine
             mouse = down;
         }
 
-        internal static void EndFrame() { keys.Clear(); mouseDown = mouseReleased = false; }
+        /// <summary>A touch that began is held (Stationary) from the next frame; one that ended is gone.</summary>
+        internal static void EndFrame()
+        {
+            keys.Clear();
+            mouseDown = mouseReleased = false;
+            touches = touches.Where(t => t.phase != TouchPhase.Ended).Select(t => { if (t.phase == TouchPhase.Began) t.phase = TouchPhase.Stationary; return t; }).ToArray();
+        }
     }
 
     public static class Time

@@ -44,7 +44,8 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
         bool Inside(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height; }
-        public void SetPixel(int x, int y, Color color) { if (Inside(x, y)) pixels[y * width + x] = color; }
+        /// <summary>Stores each channel clamped to 0-1, as a 32-bit texture does.</summary>
+        public void SetPixel(int x, int y, Color color) { if (Inside(x, y)) pixels[y * width + x] = new Color(Mathf.Clamp01(color.r), Mathf.Clamp01(color.g), Mathf.Clamp01(color.b), Mathf.Clamp01(color.a)); }
         public Color GetPixel(int x, int y) { return Inside(x, y) ? pixels[y * width + x] : new Color(0, 0, 0, 0); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {

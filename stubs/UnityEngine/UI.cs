@@ -97,7 +97,7 @@ namespace UnityEngine.EventSystems
 
         void Awake() { _current = this; }
 
-        /// <summary>The enabled graphics whose rectangle (position ± sizeDelta/2, times the scales
+        /// <summary>The enabled UI graphics (under RectTransforms) whose rectangle (position ± sizeDelta/2, times the scales
         /// above it) holds the point, topmost (drawn last) first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -118,7 +118,7 @@ namespace UnityEngine.EventSystems
 
         static void Collect(Transform t, List<Graphic> drawn)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!t.gameObject.activeSelf || t.parent != null && !(t is RectTransform)) return;
             foreach (Component c in t.gameObject.components)
             {
                 var g = c as Graphic;
