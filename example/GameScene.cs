@@ -55,6 +55,7 @@ public static partial class Scenes
         prefabs.gameObject.SetActive(false);
         hw.counter = W(prefabs, "Counter");
         hw.counter.AddComponent<TextMesh>();
+        hw.counter.AddComponent<MeshRenderer>();
         hw.label = W(prefabs, "Label");
         hw.label.AddComponent<TextMesh>();
         hw.label.AddComponent<MeshRenderer>();

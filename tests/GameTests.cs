@@ -15,7 +15,7 @@ public class GameTests
         return (400 + (x - cam.x) * 37.5f + 1) + " " + (300 + (-y - cam.y) * 37.5f + 2);
     }
 
-    public GameTests() { PlayerPrefs.DeleteAll(); PlayerPrefs.SetString("name", "me"); PlayerPrefs.SetString("worldid", "PW1"); }
+    public GameTests() { PlayerPrefs.DeleteAll(); align.loginpass = string.Empty; PlayerPrefs.SetString("name", "me"); PlayerPrefs.SetString("worldid", "PW1"); }
 
     [Fact]
     public void JoinsTheRoomAndBuildsTheWorldFromItsBytes()
@@ -142,6 +142,10 @@ public class GameTests
         Host.Frames(2);
         Assert.False(con.keyhit);
         Assert.Equal(1f, hw.blocks[65].transform.localScale.z);
+        // A door changed to a sign has its label in place of the countdown.
+        Host.Server("\\u0001 i:2 i:5 i:6 i:42 s:Hi i:0");
+        Host.Frames(2);
+        Assert.Equal("Hi", hw.blocks[65].transform.GetChild(0).GetComponent<TextMesh>().text);
     }
 
     [Fact]

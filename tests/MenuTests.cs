@@ -25,6 +25,7 @@ public class MenuTests
         Host.Do("call align clickButton4");
         Host.Do("call align clickButton4");
         Assert.Equal("\\u0100 s:0.7.2\n\\u0102 s:bob s:pw", Host.Sent());
+        Assert.Equal("", PlayerPrefs.GetString("pass"));
         Host.Server("\\u0100 s:Wrong password");
         Assert.Equal("Wrong password", Host.Text("LoginResult"));
         Host.Do("call align clickButton4");
@@ -50,6 +51,9 @@ public class MenuTests
         Assert.Equal("\\u0100 s:0.7.2\n\\u0102 s:ann s:pw", Host.Sent());
         Host.Do("call align clickButton4");
         Assert.Equal(2, PlayerIOClient.Connection.Last.Sent.Count);
+        Assert.Equal("pw", PlayerPrefs.GetString("pass"));
+        Host.Do("call align logOut");
+        Assert.Equal("", PlayerPrefs.GetString("pass"));
     }
 
     [Fact]
@@ -140,6 +144,10 @@ public class MenuTests
     [Fact]
     public void DirectJoinStoresTheWorldAndVanishAndLoadsTheGame()
     {
+        Host.Do("type Name bob");
+        Host.Do("type Pass pw");
+        Host.Do("call align clickButton4");
+        Host.Server("\\u0102 b:true");
         Scenes.Object("Vanish").GetComponent<Toggle>().isOn = true;
         Host.Do("type WorldId PWxyz");
         Host.Do("call align directJoin");
@@ -147,6 +155,9 @@ public class MenuTests
         Assert.Equal("PWxyz", PlayerPrefs.GetString("worldid"));
         Assert.Equal(1, PlayerPrefs.GetInt("vanish"));
         Assert.False(PlayerIOClient.Connection.Last.Connected);
+        Host.Load("game");
+        Host.Script<connection>().t.IsBackground = true;
+        Assert.Equal("\\u0100 s:0.5.0 s:bob s:pw b:true", Host.Sent());
     }
 
     [Fact]

@@ -55,6 +55,17 @@ public class ModCenterTests
     }
 
     [Fact]
+    public void ARefusedConnectionIsShownAndTheMenuButtonStillLeaves()
+    {
+        PlayerIO.Refusal = "offline";
+        try { Host.Load("modcenter"); }
+        finally { PlayerIO.Refusal = null; }
+        Assert.StartsWith("Couldn't connect to moderator center", Host.Text("ConText"));
+        Host.Do("call ModUI gotoMenu");
+        Assert.Equal("menu", Host.Loaded);
+    }
+
+    [Fact]
     public void AClickedReportOpensWithItsPlayersReasonAndMinimap()
     {
         LogOn();
@@ -63,7 +74,10 @@ public class ModCenterTests
         Host.Do("mouse 700 405 up");
         Assert.EndsWith("\\u0000 i:1", Host.Sent());
         Assert.Equal("Loading report...", Host.Text("ConText"));
+        Host.Server(Report + " s:Cat s:Dan");
+        Assert.Equal("(Dan)", Host.Text("Extra1"));
         Host.Server(Report);
+        Assert.Equal("", Host.Text("Extra1"));
         Assert.True(Host.Active("ReportView"));
         Assert.Equal("dan", Host.Text("Name1"));
         Assert.Equal("\"spam\" (by eve)", Host.Text("ReasonLine"));

@@ -19,15 +19,18 @@ public class UpdaterTests : IDisposable
         game = Directory.CreateDirectory(Path.Combine(dir, "game")).FullName;
         config = Directory.CreateDirectory(Path.Combine(dir, "config")).FullName;
         File.WriteAllText(Path.Combine(game, "Old.exe"), "old");
+        File.WriteAllText(Path.Combine(game, "lib.dll"), "old lib");
         Directory.CreateDirectory(Path.Combine(game, "Old_Data"));
         File.Copy(updater, Path.Combine(game, "updater.exe"));
-        // The new version: an .exe that leaves a mark when it runs, its data folder, and an updater.
+        // The new version: an .exe that leaves a mark when it runs, its data folder, an updater and
+        // a newer lib.dll.
         string src = Directory.CreateDirectory(Path.Combine(dir, "new")).FullName;
         File.WriteAllText(Path.Combine(dir, "New.cs"), "class P { static void Main() { System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + \"started\", \"\"); } }");
         Process.Start("mcs", "-out:\"" + Path.Combine(src, "New.exe") + "\" \"" + Path.Combine(dir, "New.cs") + "\"").WaitForExit();
         Directory.CreateDirectory(Path.Combine(src, "New_Data"));
         File.WriteAllText(Path.Combine(src, "New_Data", "level0"), "level");
         File.WriteAllText(Path.Combine(src, "updater.exe"), "newer updater");
+        File.WriteAllText(Path.Combine(src, "lib.dll"), "new lib");
         zip = Path.Combine(dir, "latest.zip");
         ZipFile.CreateFromDirectory(src, zip);
     }
@@ -64,10 +67,14 @@ public class UpdaterTests : IDisposable
     [Fact]
     public void UpdatesTheGameFolderRemovesTheOldVersionAndStartsTheNewOne()
     {
+        // Files of the same name, at the top and in a folder, are replaced.
+        Directory.CreateDirectory(Path.Combine(game, "New_Data"));
+        File.WriteAllText(Path.Combine(game, "New_Data", "level0"), "old level");
         string output;
         Assert.Equal(1, Run(new Uri(zip).AbsoluteUri, "\"" + game + "\" \"" + Path.Combine(game, "Old") + "\"", out output));
         Assert.Contains("Download successful!", output);
-        Assert.True(File.Exists(Path.Combine(game, "New_Data", "level0")));
+        Assert.Equal("new lib", File.ReadAllText(Path.Combine(game, "lib.dll")));
+        Assert.Equal("level", File.ReadAllText(Path.Combine(game, "New_Data", "level0")));
         Assert.False(File.Exists(Path.Combine(game, "Old.exe")) || Directory.Exists(Path.Combine(game, "Old_Data")));
         Assert.Equal(File.ReadAllBytes(updater), File.ReadAllBytes(Path.Combine(game, "updater.exe")));
         Assert.True(WaitFor(() => File.Exists(Path.Combine(game, "started"))));

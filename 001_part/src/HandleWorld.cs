@@ -392,6 +392,9 @@ public class HandleWorld : MonoBehaviour
                     if (b.childCount > 0 && b.GetChild(0).name != "Text")
                     {
                         Destroy(b.GetChild(0).gameObject);
+                        // Destroy waits for the end of the frame; detached now, the label below
+                        // takes its place at once.
+                        b.GetChild(0).SetParent(null);
                     }
                     if (b.childCount == 0)
                     {
@@ -462,6 +465,7 @@ public class HandleWorld : MonoBehaviour
                 if (b.childCount > 0 && b.GetChild(0).name != "Counter")
                 {
                     Destroy(b.GetChild(0).gameObject);
+                    b.GetChild(0).SetParent(null);
                 }
                 if (b.childCount == 0)
                 {

@@ -53,6 +53,9 @@ public class ModUI : MonoBehaviour
 				this.con = con;
 				con.OnMessage += onMessage;
 				logonPass.transform.parent.gameObject.SetActive(true);
+			},delegate(PlayerIOError error)
+			{
+				conText.text = "Couldn't connect to moderator center; check your internet connection and restart the game.";
 			});
 		},delegate(PlayerIOError error)
 		{
@@ -236,11 +239,16 @@ public class ModUI : MonoBehaviour
                 reportContent.GetChild(1).GetChild(0).GetComponent<Text>().text = t;
 
                 // The two extra strings at indices 11 and 12 are optional and only shown when the
-                // message has exactly 13 fields.
+                // message has exactly 13 fields; otherwise the previous report's are cleared.
                 if (m.Count == 13)
                 {
                     reportContent.GetChild(0).GetChild(1).GetComponent<Text>().text = "(" + m.GetString(11) + ")";
                     reportContent.GetChild(1).GetChild(1).GetComponent<Text>().text = "(" + m.GetString(12) + ")";
+                }
+                else
+                {
+                    reportContent.GetChild(0).GetChild(1).GetComponent<Text>().text = string.Empty;
+                    reportContent.GetChild(1).GetChild(1).GetComponent<Text>().text = string.Empty;
                 }
 
                 var wid1 = m.GetString(9);
@@ -415,7 +423,7 @@ public class ModUI : MonoBehaviour
 	
 	public void gotoMenu()
 	{
-		con.Disconnect();
+		if (con != null) con.Disconnect();
 		SceneManager.LoadScene("menu");
 	}
 	

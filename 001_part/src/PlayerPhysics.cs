@@ -226,7 +226,7 @@ public class PlayerPhysics : MonoBehaviour
         }
         // The bottom world edge counts as a floor even without a block; row -worldHeight + 1 is
         // the lowest the player may stand.
-        if (scroll.y + velocity.y * 0.05f < -hw.worldHeight + 1 || (gravity < 2 && scroll.y + velocity.y * 0.01f == -hw.worldHeight + 1))
+        if (scroll.y + velocity.y * 0.01f * (dtmul) < -hw.worldHeight + 1 || (gravity < 2 && scroll.y + velocity.y * 0.01f == -hw.worldHeight + 1))
         {
             grounded = true;
             index = hw.worldHeight;

@@ -19,6 +19,9 @@ public class align : MonoBehaviour
     private bool allowlogin = true;
     private bool willlogin;
     private bool loggedin;
+    // The password of this session's login, kept in memory for the game scene's join; it is
+    // stored in the preferences only when the login is remembered.
+    public static string loginpass = string.Empty;
     private byte[] items = new byte[7];
     private List<int> costs = new List<int>();
     private List<int> increments = new List<int>();
@@ -113,7 +116,10 @@ public class align : MonoBehaviour
             delegate (Client client)
             {
                 statustext.text = "Connecting to lobby servers...";
-                client.Multiplayer.CreateJoinRoom(UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString(), "Lobby", true, null, null, onJoin, delegate (PlayerIOError e) { throw e; });
+                client.Multiplayer.CreateJoinRoom(UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString(), "Lobby", true, null, null, onJoin, delegate (PlayerIOError e)
+                {
+                    statustext.text = "Couldn't connect to lobby servers; check your internet connection and restart the game.";
+                });
             },
             delegate (PlayerIOError error)
             {
@@ -298,7 +304,7 @@ public class align : MonoBehaviour
     {
         if (allowlogin)
         {
-            con.Disconnect();
+            if (con != null) con.Disconnect();
             PlayerPrefs.SetString("worldid", id);
             PlayerPrefs.SetInt("vanish", vanishJoin.isOn ? 1 : 0);
             if (!loggedin)
@@ -314,7 +320,7 @@ public class align : MonoBehaviour
 
     public void gotoMenu()
     {
-        con.Disconnect();
+        if (con != null) con.Disconnect();
         SceneManager.LoadScene("modcenter");
     }
 
@@ -323,7 +329,8 @@ public class align : MonoBehaviour
         if (allowlogin)
         {
             PlayerPrefs.SetString("name", name.text);
-            PlayerPrefs.SetString("pass", pass.text);
+            PlayerPrefs.SetString("pass", toggle.isOn ? pass.text : string.Empty);
+            loginpass = pass.text;
             PlayerPrefs.SetInt("remember", toggle.isOn ? 1 : 0);
             con.Send("Ă", name.text, pass.text);
             allowlogin = false;
@@ -335,7 +342,8 @@ public class align : MonoBehaviour
         if (allowlogin)
         {
             PlayerPrefs.SetString("name", name.text);
-            PlayerPrefs.SetString("pass", pass.text);
+            PlayerPrefs.SetString("pass", toggle.isOn ? pass.text : string.Empty);
+            loginpass = pass.text;
             PlayerPrefs.SetInt("remember", toggle.isOn ? 1 : 0);
             con.Send("ā", name.text, pass.text);
             allowlogin = false;
@@ -354,6 +362,7 @@ public class align : MonoBehaviour
         costs.Clear();
         increments.Clear();
         PlayerPrefs.SetInt("remember", 0);
+        PlayerPrefs.SetString("pass", string.Empty);
         foreach (WorldData currentworld in ownedworlds)
             Destroy(currentworld.tr.gameObject);
         ownedworlds.Clear();
@@ -373,6 +382,7 @@ public class align : MonoBehaviour
         {
             PlayerPrefs.SetString("name", name.text);
             PlayerPrefs.SetString("pass", pass.text);
+            loginpass = pass.text;
             con.Send("Ă", PlayerPrefs.GetString("name"), PlayerPrefs.GetString("pass"));
             willlogin = false;
             allowlogin = false;

@@ -142,7 +142,7 @@ public class connection : MonoBehaviour
         };
         this.con = con;
         // The last argument is true only when the stored "vanish" value is exactly 1.
-        con.Send("Ā", ver, sadname, PlayerPrefs.GetString("pass"), PlayerPrefs.GetInt("vanish") == 1);
+        con.Send("Ā", ver, sadname, align.loginpass, PlayerPrefs.GetInt("vanish") == 1);
         chatbox.text = "Successfully joined room!\r\n";
     }
 
@@ -591,7 +591,7 @@ public class connection : MonoBehaviour
     {
         while(true)
         {
-            satancounter++;
+            Interlocked.Increment(ref satancounter);
             Thread.Sleep(250);
         }
     }
@@ -606,7 +606,7 @@ public class connection : MonoBehaviour
             if(cooldown > 0) cooldown--;
             upd -= 0.25f;
             updTimes++;
-            satancounter--;
+            Interlocked.Decrement(ref satancounter);
             // Runs only on the last pending step. The first detection starts a 10-step cooldown,
             // and a second detection while it is still running quits.
             if(upd < 0.25f && (Math.Abs(satancounter) > 1) && world.physicsrunning)

@@ -45,7 +45,7 @@ namespace updater
                 {
                     Console.WriteLine(f.Name);
                     if(!f.Name.EndsWith("updater.exe") && !f.Name.EndsWith("_Data"))
-                        f.CopyTo(args[0] + "/" + f.Name);
+                        f.CopyTo(args[0] + "/" + f.Name, true);
                 }
 
                 foreach(DirectoryInfo i in d.GetDirectories())
@@ -137,7 +137,7 @@ namespace updater
             foreach (FileInfo file in files)
             {
                 string temppath = System.IO.Path.Combine(destDirName, file.Name);
-                file.CopyTo(temppath, false);
+                file.CopyTo(temppath, true);
             }
 
             if (copySubDirs)

@@ -1,8 +1,8 @@
 // Stand-in for the multiplayer client library and its servers (a game's server is not rebuilt):
-// authenticating and joining a room succeed at once; the join's callback reaches the game on the
-// main thread at the host's next Dispatch, as the library's replies arrive after the caller goes
-// on. A connection keeps what the client sends, and the host (example/ or a test) plays the
-// server by delivering messages or dropping it.
+// authenticating, unless the host refuses it, and joining a room succeed at once; the join's
+// callback reaches the game on the main thread at the host's next Dispatch, as the library's
+// replies arrive after the caller goes on. A connection keeps what the client sends, and the
+// host (example/ or a test) plays the server by delivering messages or dropping it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,9 +20,13 @@ namespace PlayerIOClient
 
     public static class PlayerIO
     {
+        /// <summary>Host member: when set, the server refuses to authenticate with this message.</summary>
+        public static string Refusal;
+
         public static void Authenticate(string gameId, string connectionId, Dictionary<string, string> authenticationArguments, string[] playerInsightSegments, Callback<Client> successCallback, Callback<PlayerIOError> errorCallback)
         {
-            successCallback(new Client());
+            if (Refusal != null) errorCallback(new PlayerIOError(Refusal));
+            else successCallback(new Client());
         }
 
         static readonly List<Action> pending = new List<Action>();
