@@ -89,104 +89,96 @@ public class PlayerBuild : MonoBehaviour
 
         if (x >= 0 && x < hw.worldWidth && y >= 0 && y < hw.worldHeight)
         {
-            ulong num = (ulong)(y * hw.worldWidth + x);
-            PlayerPhysics component = GetComponent<PlayerPhysics>();
-            bool flag = true;
-            // flag stays true (block the build) while this player overlaps the cell by less than
-            // one unit on both axes. The world y grows downward, so scroll.y is negated. Players
-            // in god mode never block.
-            if (component.scroll.x >= (float)(x + 1) || component.scroll.x <= (float)(x - 1) || (0f - component.scroll.y) >= (float)(y + 1) || (0f - component.scroll.y) <= (float)(y - 1) || component.isgod)
+            ulong index = (ulong)(y * hw.worldWidth + x);
+            PlayerPhysics physics = GetComponent<PlayerPhysics>();
+            bool blocked = true;
+            // blocked stays true while this player overlaps the cell by less than one unit on both
+            // axes. The world y grows downward, so scroll.y is negated. Players in god mode never
+            // block.
+            if (physics.scroll.x >= x + 1 || physics.scroll.x <= x - 1 || -physics.scroll.y >= y + 1 || -physics.scroll.y <= y - 1 || physics.isgod)
             {
-                flag = false;
+                blocked = false;
             }
             // Any other non-god player overlapping the cell blocks the build, even when the local
             // player does not.
-            foreach (Transform item in con.transform)
+            foreach (Transform player in con.transform)
             {
-                if (!(item.name == "SamplePlayer"))
+                if (!(player.name == "SamplePlayer"))
                 {
-                    PlayerPhysics component2 = item.GetComponent<PlayerPhysics>();
-                    if (component2.scroll.x < (float)(x + 1) && component2.scroll.x > (float)(x - 1) && (0f - component2.scroll.y) < (float)(y + 1) && (0f - component2.scroll.y) > (float)(y - 1) && !component2.isgod)
+                    PlayerPhysics other = player.GetComponent<PlayerPhysics>();
+                    if (other.scroll.x < x + 1 && other.scroll.x > x - 1 && -other.scroll.y < y + 1 && -other.scroll.y > y - 1 && !other.isgod)
                     {
-                        flag = true;
+                        blocked = true;
                     }
                 }
             }
-            ushort num2 = blockuse;
+            ushort id = blockuse;
             // Non-solid blocks can be placed under players, except ids 19 and 33, which still
             // count as blocking.
-            if (hw.nonsolidids.Contains(num2) && num2 != 19 && num2 != 33)
+            if (hw.nonsolidids.Contains(id) && id != 19 && id != 33)
             {
-                flag = false;
+                blocked = false;
             }
-            if (!flag)
+            if (!blocked)
             {
                 // Placing or removing block 16 sets the coin refresh flag.
-                if (num2 == 16 || hw.world[num].bid == 16)
+                if (id == 16 || hw.world[index].bid == 16)
                 {
                     hw.updatecoins = true;
                 }
-                bool flag2 = hw.world[num].bid == 34 || num2 == 34;
-                bool flag3 = true;
-                _Block block = hw.world[num];
-                if (num2 == 42)
+                bool visibilitychange = hw.world[index].bid == 34 || id == 34;
+                bool allowed = true;
+                _Block block = hw.world[index];
+                if (id == 42)
                 {
-                    flag3 &= args[42][0].ToString().Length > 0;
+                    allowed &= args[42][0].ToString().Length > 0;
                 }
-                if (blocklimits.ContainsKey(num2))
+                if (blocklimits.ContainsKey(id))
                 {
-                    flag3 &= hw.getBlockCount(num2) < blocklimits[num2];
+                    allowed &= hw.getBlockCount(id) < blocklimits[id];
                 }
                 // A rewrite happens only when the id or the stored options change, so holding the
                 // button does not resend the same block every tick. The loop assumes args has an
                 // entry for this id with at least as many items as block.data, whenever data is
                 // not empty.
-                bool flag4 = block.bid != num2;
-                if (!flag4)
+                bool changed = block.bid != id;
+                if (!changed)
                 {
                     for (int i = 0; i < block.data.Count; i++)
                     {
-                        if (!Equals(block.data[i], args[(int)num2][i]))
+                        if (!Equals(block.data[i], args[id][i]))
                         {
-                            flag4 = true;
+                            changed = true;
                             break;
                         }
                     }
                 }
-                if (flag3 && flag4)
+                if (allowed && changed)
                 {
-                    block.bid = num2;
+                    block.bid = id;
                     // The options are copied into a new list, so later edits to args do not change
                     // blocks that are already placed.
                     block.data = new List<object>();
-                    if (args.ContainsKey(num2))
+                    if (args.ContainsKey(id))
                     {
-                        foreach (object item2 in args[(int)num2])
+                        foreach (object option in args[id])
                         {
-                            block.data.Add(item2);
+                            block.data.Add(option);
                         }
                     }
-                    if (flag2)
+                    if (visibilitychange)
                     {
                         hw.updateVisibility();
                     }
-                    hw.collectedcoins[num] = false;
-                    hw.update[num] = true;
-                    hw.mapupdate[num] = true;
+                    hw.collectedcoins[index] = false;
+                    hw.update[index] = true;
+                    hw.mapupdate[index] = true;
                     // x and y are rebuilt from the flat index, and the options are appended after
                     // the id in the same order as in args.
-                    PlayerIOClient.Message message = PlayerIOClient.Message.Create("\u0001", new object[3]
-                    {
-                    (int)(num % hw.worldWidth),
-                    (int)(num / hw.worldWidth),
-                    (int)(num2)
-                    });
+                    PlayerIOClient.Message message = PlayerIOClient.Message.Create("\u0001", (int)(index % hw.worldWidth), (int)(index / hw.worldWidth), (int)id);
                     foreach (object datum in block.data)
                     {
-                        message.Add(new object[1]
-                        {
-                        datum
-                        });
+                        message.Add(datum);
                     }
                     con.con.Send(message);
                     hw.mapmodified = 1;
@@ -202,38 +194,37 @@ public class PlayerBuild : MonoBehaviour
             PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
             if (TouchControls.Enabled)
             {
-                Touch[] touches = Input.touches;
-                foreach (Touch touch in touches)
+                foreach (Touch touch in Input.touches)
                 {
                     // Builds only when the finger was already down on the previous tick, so the
                     // first contact frame of a touch never places a block. The offset of 2 with 20
                     // slots limits fingerId to 0 to 17.
-                    if (this.touches[touch.fingerId + 2])
+                    if (touches[touch.fingerId + 2])
                     {
-                        List<RaycastResult> list = new List<RaycastResult>();
+                        List<RaycastResult> hits = new List<RaycastResult>();
                         pointerEventData = new PointerEventData(EventSystem.current);
                         pointerEventData.position = new Vector2(touch.position.x, touch.position.y);
-                        EventSystem.current.RaycastAll(pointerEventData, list);
-                        if (list.Count == 0 && con.edit)
+                        EventSystem.current.RaycastAll(pointerEventData, hits);
+                        if (hits.Count == 0 && con.edit)
                         {
-                            Ray ray = Camera.main.ScreenPointToRay((Vector3)pointerEventData.position);
+                            Ray ray = Camera.main.ScreenPointToRay(pointerEventData.position);
                             int x = Mathf.RoundToInt(ray.origin.x);
                             // The grid row grows downward while world y grows upward, so y is
                             // negated before rounding.
-                            int num = Mathf.RoundToInt(0f - ray.origin.y);
-                            handleBuild(x, num);
+                            int y = Mathf.RoundToInt(-ray.origin.y);
+                            handleBuild(x, y);
                         }
                     }
-                    this.touches[touch.fingerId + 2] = (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary);
+                    touches[touch.fingerId + 2] = (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary);
                 }
             }
             else if (Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject() && con.edit)
             {
                 // Shifts the mouse position by a small pixel offset before the ray is cast.
-                Ray ray2 = Camera.main.ScreenPointToRay(Input.mousePosition - new Vector3(1f, 2f, 0f));
-                int x2 = Mathf.RoundToInt(ray2.origin.x);
-                int num2 = Mathf.RoundToInt(0f - ray2.origin.y);
-                handleBuild(x2, num2);
+                Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition - new Vector3(1f, 2f, 0f));
+                int x = Mathf.RoundToInt(ray.origin.x);
+                int y = Mathf.RoundToInt(-ray.origin.y);
+                handleBuild(x, y);
             }
         }
     }
@@ -308,21 +299,21 @@ public class PlayerBuild : MonoBehaviour
     {
         // Bits 3 to 5 hold a rotation step from 0 to 7. Adding id and wrapping mod 8 handles id
         // values of -1 and +1. Example: step 0 with id -1 becomes 7.
-        int num = (((int)args[42][1] & 0x38) >> 3) + id;
-        if (num < 0)
+        int step = (((int)args[42][1] & 0x38) >> 3) + id;
+        if (step < 0)
         {
-            num += 8;
+            step += 8;
         }
-        if (num > 7)
+        if (step > 7)
         {
-            num -= 8;
+            step -= 8;
         }
         // 0xC7 clears only bits 3 to 5, so font and alignment survive. Any bits above 7 are
         // dropped here, unlike in SetAlignment.
-        args[42][1] = ((int)(args[42][1]) & 0xC7) | (num << 3);
+        args[42][1] = ((int)(args[42][1]) & 0xC7) | (step << 3);
         // Each step is 45 degrees, and the value is negated so the preview turns clockwise as the
         // step rises.
-        sel3.GetChild(9).eulerAngles = new Vector3(0f, 0f, num * -45);
+        sel3.GetChild(9).eulerAngles = new Vector3(0f, 0f, step * -45);
     }
 
     public void SetFont()
