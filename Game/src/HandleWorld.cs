@@ -123,7 +123,7 @@ public class HandleWorld : MonoBehaviour
 
     public Text coindisp;
 
-    List<int> ernesdo = new List<int>();
+    List<int> fillstack = new List<int>();
 
     public List<ushort> nonsolidids = new List<ushort>();
 
@@ -523,7 +523,7 @@ public class HandleWorld : MonoBehaviour
             bool[] oldvisible = visibility;
 
             visibility = new bool[visibility.Length];
-            ernesdo = new List<int>(world.Length);
+            fillstack = new List<int>(world.Length);
 
             // Starts the flood at the player's cell. The scroll y is negative in world space, so
             // subtracting y*width gives the row index.
@@ -566,7 +566,7 @@ public class HandleWorld : MonoBehaviour
     }
 
     /// <summary>
-    /// Iterative depth-first flood over the four neighbours. ernesdo works as the backtrack stack.
+    /// Iterative depth-first flood over the four neighbours. fillstack is the backtrack stack.
     /// Cells with id 34 are marked visible but never expanded, so they act as boundaries. Starting
     /// on one reveals nothing.
     /// </summary>
@@ -577,7 +577,7 @@ public class HandleWorld : MonoBehaviour
         {
             return;
         }
-        ernesdo.Add(i);
+        fillstack.Add(i);
         visibility[i] = true;
         while (true)
         {
@@ -586,7 +586,7 @@ public class HandleWorld : MonoBehaviour
                 if (i % worldWidth > 0 && !visibility[i - 1])
                 {
                     i -= 1;
-                    ernesdo.Add(i);
+                    fillstack.Add(i);
                     visibility[i] = true;
                     continue;
                 }
@@ -594,33 +594,33 @@ public class HandleWorld : MonoBehaviour
                 if (i % worldWidth < worldWidth - 1 && !visibility[i + 1])
                 {
                     i += 1;
-                    ernesdo.Add(i);
+                    fillstack.Add(i);
                     visibility[i] = true;
                     continue;
                 }
                 if (i / worldWidth >= 1 && !visibility[i - worldWidth])
                 {
                     i -= worldWidth;
-                    ernesdo.Add(i);
+                    fillstack.Add(i);
                     visibility[i] = true;
                     continue;
                 }
                 if (i / worldWidth < worldHeight - 1 && !visibility[i + worldWidth])
                 {
                     i += worldWidth;
-                    ernesdo.Add(i);
+                    fillstack.Add(i);
                     visibility[i] = true;
                     continue;
                 }
             }
             // When a cell has no unvisited neighbours, pop it and resume from the previous one.
             // The flood ends when the stack is empty.
-            if (ernesdo.Count > 0)
+            if (fillstack.Count > 0)
             {
-                ernesdo.RemoveAt(ernesdo.Count - 1);
-                if (ernesdo.Count > 0)
+                fillstack.RemoveAt(fillstack.Count - 1);
+                if (fillstack.Count > 0)
                 {
-                    i = ernesdo[ernesdo.Count - 1];
+                    i = fillstack[fillstack.Count - 1];
                     continue;
                 }
             }
