@@ -97,7 +97,7 @@ public class connection : MonoBehaviour
     {
         // The watchdog thread starts before authentication, so it is already counting when frames
         // begin.
-        t = new Thread(() => checkSad());
+        t = new Thread(() => watchdog());
         t.Start();
         sadname = PlayerPrefs.GetString("name");
         PlayerIO.Authenticate(
@@ -351,11 +351,11 @@ public class connection : MonoBehaviour
                 {
                     // Assumes a clone named by this id exists; position, inputs, gravity and
                     // velocity are replaced wholesale.
-                    PlayerPhysics sadman = transform.Find(m.GetInt(0).ToString()).GetComponent<PlayerPhysics>();
-                    sadman.scroll = new Vector2(m.GetFloat(1), m.GetFloat(2));
-                    sadman.inputs = m.GetByteArray(3);
-                    sadman.gravity = (byte)m.GetInt(4);
-                    sadman.velocity = new Vector2(m.GetFloat(5), m.GetFloat(6));
+                    PlayerPhysics pp = transform.Find(m.GetInt(0).ToString()).GetComponent<PlayerPhysics>();
+                    pp.scroll = new Vector2(m.GetFloat(1), m.GetFloat(2));
+                    pp.inputs = m.GetByteArray(3);
+                    pp.gravity = (byte)m.GetInt(4);
+                    pp.velocity = new Vector2(m.GetFloat(5), m.GetFloat(6));
                 }
                 break;
 
@@ -414,10 +414,10 @@ public class connection : MonoBehaviour
             case "\u0003":
                 if(m.GetInt(0) != thisid)
                 {
-                    MeshRenderer heady = transform.Find(m.GetInt(0).ToString()).GetComponent<MeshRenderer>();
-                    heady.material = gs.materials[m.GetInt(1)];
-                    heady = heady.transform.GetChild(1).GetComponent<MeshRenderer>();
-                    heady.material = gs.accmats[m.GetInt(2)];
+                    MeshRenderer pmr = transform.Find(m.GetInt(0).ToString()).GetComponent<MeshRenderer>();
+                    pmr.material = gs.materials[m.GetInt(1)];
+                    pmr = pmr.transform.GetChild(1).GetComponent<MeshRenderer>();
+                    pmr.material = gs.accmats[m.GetInt(2)];
                 }
                 break;
 
@@ -453,11 +453,11 @@ public class connection : MonoBehaviour
                 break;
 
             case "\u0007": //Change invisible mode
-                Transform deluxe = transform.Find(m.GetInt(0).ToString());
+                Transform clone = transform.Find(m.GetInt(0).ToString());
                 // Unlike the other per-player messages, an unknown id is ignored here.
-                if(deluxe != null)
+                if(clone != null)
                 {
-                    PlayerPhysics pp = deluxe.GetComponent<PlayerPhysics>();
+                    PlayerPhysics pp = clone.GetComponent<PlayerPhysics>();
                     pp.isgod = m.GetBoolean(1);
                 }
                 break;
@@ -510,25 +510,25 @@ public class connection : MonoBehaviour
     public void addToPlayerList(string name, int iconID)
     {
         Transform pRef = playerlist.GetChild(0);
-        foreach(Transform uwu in playerlist)
+        foreach(Transform entry in playerlist)
         {
-            uwu.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -30);
+            entry.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -30);
         }
         GameObject newguy = Instantiate(pRef, playerlist).gameObject;
         newguy.gameObject.SetActive(true);
         newguy.name = name;
         newguy.GetComponent<Button>().onClick.AddListener(delegate{gs.pMenuOpen(name);});
         Text nameguy = newguy.transform.GetChild(1).GetComponent<Text>();
-        Image chembologa = newguy.transform.GetChild(0).GetComponent<Image>();
+        Image icon = newguy.transform.GetChild(0).GetComponent<Image>();
         // iconID is a rank used as an index; a null slot hides the icon and widens the name by 25
         // to fill its space.
         if(icons[iconID] != null)
         {
-            chembologa.sprite = icons[iconID];
+            icon.sprite = icons[iconID];
         }
         else
         {
-            chembologa.gameObject.SetActive(false);
+            icon.gameObject.SetActive(false);
             nameguy.GetComponent<RectTransform>().sizeDelta += new Vector2(25f, 0f);
         }
         nameguy.text = name;
@@ -548,13 +548,13 @@ public class connection : MonoBehaviour
         Transform player = playerlist.Find(name);
         if(player != null)
         {
-            float ayy = player.GetComponent<RectTransform>().anchoredPosition.y;
+            float removedy = player.GetComponent<RectTransform>().anchoredPosition.y;
             Destroy(player.gameObject);
-            foreach(Transform uwu in playerlist)
+            foreach(Transform entry in playerlist)
             {
-                RectTransform rt = uwu.GetComponent<RectTransform>();
+                RectTransform rt = entry.GetComponent<RectTransform>();
                 // Only entries below the removed one (lower y) move up, which closes the gap.
-                if(rt.anchoredPosition.y < ayy) rt.anchoredPosition += new Vector2(0f, 30f);
+                if(rt.anchoredPosition.y < removedy) rt.anchoredPosition += new Vector2(0f, 30f);
             }
             playerlist.GetComponent<RectTransform>().sizeDelta -= new Vector2(0f, 30f);
         }
@@ -587,7 +587,7 @@ public class connection : MonoBehaviour
     /// Adds one every 250 ms on a separate thread; Update takes one away per 0.25 s of frame time.
     /// A gap larger than 1 means frames have stalled relative to real time.
     /// </summary>
-    void checkSad()
+    void watchdog()
     {
         while(true)
         {
