@@ -36,7 +36,7 @@ public class ModUI : MonoBehaviour
 	bool canLogin = true;
 	bool deletingReport = false;
 
-	int[] sad = new int[4]{1,24,8760,-1};
+	int[] banUnitHours = new int[4]{1,24,8760,-1};
 
 	private void Awake()
 	{
@@ -81,7 +81,6 @@ public class ModUI : MonoBehaviour
 	{
 		var pointer = new PointerEventData(EventSystem.current);
 		var results = new List<RaycastResult>();
-		pointer = new PointerEventData(EventSystem.current);
 		pointer.position = Input.mousePosition;
 		EventSystem.current.RaycastAll(pointer, results);
 		
@@ -310,9 +309,9 @@ public class ModUI : MonoBehaviour
 
                 wid = m.GetString(3);
                 string freason = m.GetString(4);
-                string transfer = m.GetString(5);
+                string reasonby = m.GetString(5);
 
-                reportContent.GetChild(2).GetChild(1).GetComponent<Text>().text = "\"" + freason + "\" (by " + transfer + ")";
+                reportContent.GetChild(2).GetChild(1).GetComponent<Text>().text = "\"" + freason + "\" (by " + reasonby + ")";
 
                 byte[] wm = m.GetByteArray(8);
                 Texture2D tex = generate(wm);
@@ -665,7 +664,7 @@ public class ModUI : MonoBehaviour
 		long days = long.Parse(ndays.text);
         // The dropdown index picks an hours multiplier, e.g. 3 with index 1 gives 3*24 = 72 hours
         // from now, sent as a UTC DateTime binary.
-        long expires = DateTime.UtcNow.AddHours(days * sad[ntype.value]).ToBinary();
+        long expires = DateTime.UtcNow.AddHours(days * banUnitHours[ntype.value]).ToBinary();
 		
 		con.Send("٦",menuname,reason.text,expires);
 		
