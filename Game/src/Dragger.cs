@@ -25,7 +25,6 @@ public class Dragger : MonoBehaviour
 			{
 				PointerEventData p = new PointerEventData(EventSystem.current);
 				List<RaycastResult> hits = new List<RaycastResult>();
-				p = new PointerEventData(EventSystem.current);
 				p.position = Input.mousePosition;
 				EventSystem.current.RaycastAll(p, hits);
 				bool isSlot=false;
@@ -68,7 +67,6 @@ public class Dragger : MonoBehaviour
 			{
 			PointerEventData p= new PointerEventData(EventSystem.current);
 			List<RaycastResult> hits = new List<RaycastResult>();
-			p = new PointerEventData(EventSystem.current);
 			p.position = new Vector2(Input.mousePosition.x,Input.mousePosition.y);
 			EventSystem.current.RaycastAll(p, hits);
 			foreach(RaycastResult rr in hits)
@@ -91,12 +89,12 @@ public class Dragger : MonoBehaviour
 		thisrimg.enabled=dragging;
 		if(dragging)
 		{
-			Vector2 vel=Input.mousePosition;
+			Vector2 pos=Input.mousePosition;
 			// Converts screen pixels to the parent canvas units so the icon follows the cursor at
 			// any resolution.
-			vel.x*=transform.parent.GetComponent<RectTransform>().sizeDelta.x/Screen.width;
-			vel.y*=transform.parent.GetComponent<RectTransform>().sizeDelta.y/Screen.height;
-			rt.anchoredPosition =vel;
+			pos.x*=transform.parent.GetComponent<RectTransform>().sizeDelta.x/Screen.width;
+			pos.y*=transform.parent.GetComponent<RectTransform>().sizeDelta.y/Screen.height;
+			rt.anchoredPosition =pos;
 			
 		}
 	// Building stays off for every frame a drag is in progress.
