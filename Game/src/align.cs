@@ -86,7 +86,7 @@ public class align : MonoBehaviour
                         int left = costs[p] - value * increments[p];
                         Transform data = t.GetChild(1);
                         Transform barpanel = data.GetChild(0), buttonpanel = data.GetChild(1);
-                        barpanel.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2((float)left / (float)costs[p], 1);
+                        barpanel.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2((float)left / costs[p], 1);
                         barpanel.GetChild(1).GetComponent<Text>().text = left + "/" + costs[p] + " Green Coins";
                         buttonpanel.GetChild(0).GetComponent<Text>().text = "Add " + increments[p] + " Green Coins";
                     }
@@ -451,8 +451,7 @@ public class align : MonoBehaviour
                             rt.anchoredPosition = new Vector2(-94, 0);
                         if (m.GetInt(1) < 10)
                             rt.anchoredPosition = new Vector2(-80, 0);
-                        byte[] items = m.GetByteArray(0);
-                        this.items = items;
+                        items = m.GetByteArray(0);
                         setCategory(category);
                         coins.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
                         Text coinText = coins.parent.GetComponent<Text>();
