@@ -154,12 +154,12 @@ public class connection : MonoBehaviour
                 world.worldWidth = (ushort)m.GetInt(1);
                 world.worldHeight = (ushort)m.GetInt(2);
                 world.mpworld = m.GetByteArray(0);
-                string wname = m.GetString(3).Replace("<","<\u009D");
-                worldowner = wname;
-                if (comicsansnames.Contains(wname)) worldOwner.font = comicsans;
+                string ownername = m.GetString(3).Replace("<","<\u009D");
+                worldowner = ownername;
+                if (comicsansnames.Contains(ownername)) worldOwner.font = comicsans;
                 // An empty owner name leaves the label blank instead of showing "by:".
-                if (wname.Length > 0) wname = "<color=#" + ccodes[m.GetInt(4)+1] + ">" + wname + "</color>";
-                worldOwner.text = wname.Length > 0 ? "by: " + wname : String.Empty;
+                if (ownername.Length > 0) ownername = "<color=#" + ccodes[m.GetInt(4)+1] + ">" + ownername + "</color>";
+                worldOwner.text = ownername.Length > 0 ? "by: " + ownername : String.Empty;
                 // The first map message only starts physics; later ones reload the blocks and
                 // reset a non-god local player's scroll to (1, -1).
                 if (!world.physicsrunning) {world.physicsrunning = true;}
