@@ -48,9 +48,9 @@ namespace updater
                         f.CopyTo(args[0] + "/" + f.Name, true);
                 }
 
-                foreach(DirectoryInfo i in d.GetDirectories())
+                foreach(DirectoryInfo dir in d.GetDirectories())
                 {
-                    DirectoryCopy(i.FullName, args[0] + "/" + i.Name, true);
+                    DirectoryCopy(dir.FullName, args[0] + "/" + dir.Name, true);
                 }
 
                 string[] newFilesList = Directory.GetFiles(args[0]);
